@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.Text.Json;
 using System.Windows.Automation;
 
@@ -107,4 +109,111 @@ internal sealed class SnapshotNode
     public string LocalizedControlType { get; set; } = string.Empty;
     public string ItemStatus { get; set; } = string.Empty;
     public string LabeledBy { get; set; } = string.Empty;
+}
+
+internal sealed class SnapshotRect
+{
+    public int Left { get; set; }
+    public int Top { get; set; }
+    public int Width { get; set; }
+    public int Height { get; set; }
+}
+
+internal sealed class DisplayBoundsEntry
+{
+}
+
+internal sealed class NeighborhoodCandidate
+{
+}
+
+internal sealed class WindowPickTraceEntry
+{
+}
+
+internal static class Program
+{
+    private static void Main()
+    {
+        JsonSerializerOptions options = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+        string? line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            ProbeRequest request = JsonSerializer.Deserialize<ProbeRequest>(line, options)!;
+            ProbeResponse response = request.Command == "snapshot" ? Snapshot(request) : new ProbeResponse { Reason = "unknown-command" };
+            response.Id = request.Id;
+            Console.WriteLine(JsonSerializer.Serialize(response, options));
+        }
+    }
+
+    private static ProbeResponse Snapshot(ProbeRequest request)
+    {
+        AutomationElement? window = AutomationElement.RootElement.FindAll(TreeScope.Children, Condition.TrueCondition).Cast<AutomationElement>()
+            .FirstOrDefault(element => element.Current.BoundingRectangle.Contains(new System.Windows.Point(request.X, request.Y)));
+        if (window == null)
+        {
+            return new ProbeResponse { Reason = "no-window" };
+        }
+
+        List<SnapshotNode> nodes = new List<SnapshotNode>();
+        AutomationElement.AutomationElementInformation root = window.Current;
+        ProbeResponse response = new ProbeResponse
+        {
+            Ok = true,
+            RootNativeHandle = root.NativeWindowHandle,
+            RootProcessId = root.ProcessId,
+            RootName = root.Name,
+            RootControlType = root.ControlType.ProgrammaticName,
+            RootAutomationId = root.AutomationId,
+            RootClassName = root.ClassName,
+            RootChildCount = window.FindAll(TreeScope.Children, Condition.TrueCondition).Count,
+            Nodes = nodes,
+        };
+        Stopwatch stopwatch = Stopwatch.StartNew();
+        Stack<SnapshotTraversalFrame> stack = new Stack<SnapshotTraversalFrame>();
+        stack.Push(new SnapshotTraversalFrame(window, null, 0, 0));
+        while (stack.Count > 0)
+        {
+            SnapshotTraversalFrame frame = stack.Pop();
+            AutomationElement.AutomationElementInformation current = frame.Element.Current;
+            if (request.ExcludeOffscreen && current.IsOffscreen)
+            {
+                continue;
+            }
+
+            System.Windows.Rect rect = current.BoundingRectangle;
+            nodes.Add(new SnapshotNode
+            {
+                Id = nodes.Count,
+                ParentId = frame.ParentId,
+                Depth = frame.Depth,
+                IndexInParent = frame.IndexInParent,
+                Name = current.Name,
+                ControlType = current.ControlType.ProgrammaticName,
+                Class = current.ClassName,
+                AutomationId = current.AutomationId,
+                Rect = new SnapshotRect { Left = (int)rect.Left, Top = (int)rect.Top, Width = (int)rect.Width, Height = (int)rect.Height },
+                IsEnabled = current.IsEnabled,
+                IsOffscreen = current.IsOffscreen,
+                HelpText = current.HelpText,
+                LocalizedControlType = current.LocalizedControlType,
+                ItemStatus = current.ItemStatus,
+            });
+            AutomationElementCollection children = frame.Element.FindAll(TreeScope.Children, Condition.TrueCondition);
+            if (frame.Depth == request.MaxDepth)
+            {
+                response.Truncated |= children.Count > 0;
+                continue;
+            }
+
+            for (int index = children.Count - 1; index >= 0; index--)
+            {
+                stack.Push(new SnapshotTraversalFrame(children[index], nodes.Count - 1, frame.Depth + 1, index));
+            }
+        }
+
+        response.RootDescendantCount = nodes.Count - 1;
+        response.SnapshotMs = stopwatch.ElapsedMilliseconds;
+        return response;
+    }
 }
